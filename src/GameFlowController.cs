@@ -835,3 +835,31 @@ public readonly struct RoomTimerSnapshot
         IsCritical = isCritical;
     }
 }
+
+/// <summary>
+/// The phases of a room. RoomMisleadingMessages matches the first three by name.
+/// </summary>
+public enum RoomFlowState
+{
+    WaitingForButton,
+    ButtonTimeoutCountdown,
+    DoorCountdown,
+    Transitioning,
+    Completed,
+    Dead
+}
+
+public enum RoomFlowWarning
+{
+    FortySecondsRemaining,
+    TwentySecondsRemaining,
+    FiveSecondsRemaining
+}
+
+/// <summary>
+/// Takes over when a room's countdown expires; returning true stops the default death.
+/// </summary>
+public interface IRoomFlowTimeoutHandler
+{
+    bool HandleTimeExpired(GameFlowController flow);
+}

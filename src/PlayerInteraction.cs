@@ -128,3 +128,13 @@ public sealed class PlayerInteraction : MonoBehaviour
         _interactionOriginHeight = Mathf.Max(0f, _interactionOriginHeight);
     }
 }
+
+/// <summary>
+/// Something the player can use with E.
+/// </summary>
+public interface IInteractable
+{
+    bool CanInteract { get; }
+
+    void Interact(GameObject interactor);
+}
