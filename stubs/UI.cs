@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace UnityEngine.Events
@@ -37,8 +38,6 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
-    using UnityEngine.Events;
-
     public class Button : Behaviour
     {
         public UnityEvent onClick { get; } = new UnityEvent();
