@@ -231,19 +231,19 @@ public sealed class GameFlowController : MonoBehaviour
             return;
         }
 
-        _timer.Stop();
-
         // Rooms 6 and above end the flow here without loading another scene.
         if (_roomNumber >= 6)
         {
+            _timer.Stop();
             SetState(RoomFlowState.Completed);
             return;
         }
 
-        // Without a next scene the room is marked Completed and the player stays in it; the timer
-        // is already stopped.
+        // Without a next scene the room is marked Completed and the player stays in it, with the
+        // timer stopped.
         if (string.IsNullOrWhiteSpace(_nextRoomSceneName))
         {
+            _timer.Stop();
             SetMessage("Следующая комната ещё не подключена.");
             SetState(RoomFlowState.Completed);
             Debug.LogWarning(

@@ -83,8 +83,9 @@ public sealed class RoomButtonInteractable : MonoBehaviour, IInteractable
     public void SetPlayerNearby(bool nearby)
     {
         // The prompt calls this every frame. Returning on an unchanged state keeps the looping
-        // tweens from restarting each frame.
-        if (_hasBeenPressed || !CanInteract || _isPlayerNearby == nearby)
+        // tweens from restarting each frame; a pulse that no longer matches CanInteract is
+        // started or stopped.
+        if (_hasBeenPressed || (_isPlayerNearby == nearby && CanInteract == _idleScaleTween.IsActive()))
         {
             return;
         }
@@ -140,7 +141,7 @@ public sealed class RoomButtonInteractable : MonoBehaviour, IInteractable
 
     private void RefreshIdleAnimation()
     {
-        if (_hasBeenPressed || !CanInteract)
+        if (_hasBeenPressed)
         {
             return;
         }
@@ -149,6 +150,12 @@ public sealed class RoomButtonInteractable : MonoBehaviour, IInteractable
         _emissionTween?.Kill();
         // Reset scale so a pulse killed mid-loop doesn't become the new starting point.
         transform.localScale = _baseScale;
+
+        // An unpressable button keeps still.
+        if (!CanInteract)
+        {
+            return;
+        }
 
         var scaleMultiplier = _isPlayerNearby ? _nearbyScaleMultiplier : _idleScaleMultiplier;
         var scaleDuration = _isPlayerNearby ? _nearbyPulseDuration : _idlePulseDuration;

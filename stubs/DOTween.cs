@@ -178,6 +178,8 @@ namespace DG.Tweening
 
         internal static void Remove(Tween tween) => _tweens.Remove(tween);
 
+        internal static bool Contains(Tween tween) => _tweens.Contains(tween);
+
         internal static void Clear() => _tweens.Clear();
 
         /// <summary>
@@ -195,6 +197,14 @@ namespace DG.Tweening
                 }
             }
         }
+    }
+
+    public static class TweenExtensions
+    {
+        /// <summary>
+        /// False for no tween, and for one that was killed or has completed.
+        /// </summary>
+        public static bool IsActive(this Tween tween) => tween != null && !tween._killed && DOTween.Contains(tween);
     }
 
     public static class ShortcutExtensions
