@@ -74,12 +74,12 @@ public sealed class PlayerAnimationDriver : MonoBehaviour
         Vector3 horizontalVelocity =
             Vector3.ProjectOnPlane(_characterController.velocity, Vector3.up);
         // This is the raw speed in units per second, for example 3 at the default move speed.
-        float normalizedSpeed = horizontalVelocity.magnitude;
+        float horizontalSpeed = horizontalVelocity.magnitude;
 
         // Damping smooths changes over about _dampTime seconds, measured in scaled time.
         _animator.SetFloat(
             MoveSpeedParameter,
-            normalizedSpeed,
+            horizontalSpeed,
             _dampTime,
             Time.deltaTime
         );
