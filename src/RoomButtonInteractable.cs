@@ -119,7 +119,7 @@ public sealed class RoomButtonInteractable : MonoBehaviour, IInteractable
             transform.DOScale(_baseScale * _nearbyScaleMultiplier, 0.16f)
                 .SetEase(Ease.OutBack));
         _pressSequence.Append(
-            transform.DOScale(_baseScale, _idleEmissionLow)
+            transform.DOScale(_baseScale, 0.12f)
                 .SetEase(Ease.OutSine));
         _pressSequence.SetLink(gameObject, LinkBehaviour.KillOnDestroy);
 
