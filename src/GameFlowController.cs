@@ -633,8 +633,7 @@ public sealed class GameFlowController : MonoBehaviour
 
         if (_messageColorProperty != null && _messageColorProperty.CanRead && _messageColorProperty.PropertyType == typeof(Color))
         {
-            object rawColor = _messageColorProperty.GetValue(_messageText);
-            if (rawColor is Color color)
+            if (_messageColorProperty.GetValue(_messageText) is Color color)
             {
                 _messageNormalColor = color;
             }
@@ -723,8 +722,7 @@ public sealed class GameFlowController : MonoBehaviour
         PropertyInfo colorProperty = textType.GetProperty("color", BindingFlags.Public | BindingFlags.Instance);
         if (colorProperty != null && colorProperty.CanRead && colorProperty.PropertyType == typeof(Color))
         {
-            object rawColor = colorProperty.GetValue(_timerText);
-            if (rawColor is Color color)
+            if (colorProperty.GetValue(_timerText) is Color color)
             {
                 _timerNormalColor = color;
             }
